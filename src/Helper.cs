@@ -277,10 +277,10 @@ namespace Library
                 // not an exception.
                 System.IO.FileInfo file = new System.IO.FileInfo(item.filename);
                 j++;
-                // This branch passes six values, so these rows are one cell short of the seven
-                // headings.
+                // Without settings only the integration type cell says so; RecipientID, SendTo and
+                // Error Msg stay empty.
                 if (item.model == null) {
-                    TABLE += createrow(j.ToString(),"Settings not found!", file.FullName, file.CreationTime.ToString(),"","");
+                    TABLE += createrow(j.ToString(),"Settings not found!", "", file.FullName, file.CreationTime.ToString(),"","");
                 } else {
                     if (item.model.msgpurpose == null) {
                         if(string.IsNullOrEmpty(item.model.errormsg))
@@ -405,7 +405,7 @@ namespace Library
                         value = list;
                     }
                     else
-                        value = Convert.ChangeType(item.Value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
+                        value = item.Value == null ? null : Convert.ChangeType(item.Value, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType, System.Globalization.CultureInfo.InvariantCulture);
                     property.SetValue(obj, value, null);
                 }
             }

@@ -214,9 +214,8 @@ namespace Library.FTP
             try
             {
                 log.Information("Download " + FTPfilename + " to " + filename + ".");
-                // OpenWrite does not truncate, so a longer existing local file keeps its old
-                // trailing bytes.
-                using (Stream fileStream = File.OpenWrite(filename))
+                // Create truncates, so an existing local file ends up holding only the remote bytes.
+                using (Stream fileStream = File.Create(filename))
                 {
                     Sclient.DownloadFile(FTPfilename, fileStream, ftpLog => log.Information(ftpLog.ToString()));
                 }
