@@ -41,7 +41,7 @@ namespace Library
             string result = string.Empty;
             try
             {
-                System.Net.Http.HttpClient _httpclient = new System.Net.Http.HttpClient();
+                using System.Net.Http.HttpClient _httpclient = new System.Net.Http.HttpClient();
                 // Each call builds its own client with a fixed 90-second timeout; on timeout the
                 // cancellation exception is caught below and an empty string is returned.
                 _httpclient.Timeout = new TimeSpan(0,0,90);
@@ -116,7 +116,7 @@ namespace Library
             string result = string.Empty;
             try
             {
-                System.Net.Http.HttpClient _httpclient = new System.Net.Http.HttpClient();
+                using System.Net.Http.HttpClient _httpclient = new System.Net.Http.HttpClient();
                 _httpclient.Timeout = new TimeSpan(0,0,90);
                 if (!string.IsNullOrWhiteSpace(password))
                 {
@@ -171,7 +171,7 @@ namespace Library
             string result = string.Empty;
             try
             {
-                System.Net.Http.HttpClient _httpclient = new System.Net.Http.HttpClient();
+                using System.Net.Http.HttpClient _httpclient = new System.Net.Http.HttpClient();
                 _httpclient.Timeout = new TimeSpan(0, 0, 90);
                 if (!string.IsNullOrWhiteSpace(password))
                 {
@@ -254,7 +254,7 @@ namespace Library
             string BODY = string.Empty;
             log.Information("Create email body");
             // The heading cell spans seven columns, matching the seven header cells below.
-            string HEAD = "<table class=\"border-collapse:collapse;border-color:#93a1a1;border-spacing:0;margin:0px auto;\">" + "<thead><tr>" + "<th style = \"background-color:#657b83;border-color:#93a1a1;border-style:solid;border-width:1px;color:#fdf6e3;font-family:Arial, sans-serif;font-size:22px;font-weight:normal;overflow:hidden;padding:5px 5px;word-break:normal;\" colspan=\"7\"><p><b> </b></p></th>" + "</tr></thead>";
+            string HEAD = "<table style=\"border-collapse:collapse;border-color:#93a1a1;border-spacing:0;margin:0px auto;\">" + "<thead><tr>" + "<th style = \"background-color:#657b83;border-color:#93a1a1;border-style:solid;border-width:1px;color:#fdf6e3;font-family:Arial, sans-serif;font-size:22px;font-weight:normal;overflow:hidden;padding:5px 5px;word-break:normal;\" colspan=\"7\"><p><b> </b></p></th>" + "</tr></thead>";
 
 
             string TABLE = @"<tbody>";
@@ -343,16 +343,16 @@ namespace Library
             {
                 var key = useLowerCaseForKeys == true ? prop.Name.ToSafeLowerString() : prop.Name;
                 var val = prop.GetValue(obj);
-                // Any non-string enumerable becomes a list of dictionaries, one per element;
-                // elements are converted by their own properties, so a list of strings or ints
-                // yields dictionaries of their properties.
+                // Any non-string enumerable becomes a list with one item per element; class
+                // elements become dictionaries of their own properties, while strings and value
+                // types such as ints are kept as they are.
                 if (val != null && val is System.Collections.IEnumerable && !(val is string))
                 {
-                    var list = new List<Dictionary<string, object>>();
+                    var list = new List<object>();
 
                     foreach (var v in (val as System.Collections.IEnumerable))
                     {
-                        list.Add(v.ConvertToDictionary(useLowerCaseForKeys));
+                        list.Add(v is string || !v.GetType().IsClass ? v : v.ConvertToDictionary(useLowerCaseForKeys));
                     }
                     val = list;
                 }

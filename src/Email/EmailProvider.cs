@@ -80,7 +80,7 @@ namespace Library.Email
             }
             catch (Exception ex)
             {
-                log?.Error("Unable to send email. send public child", ex);
+                log?.Error(ex, "Unable to send email. send public child");
             }
         }
 
@@ -126,15 +126,14 @@ namespace Library.Email
                 if (to.Count == 0 && string.IsNullOrEmpty(subject))
                     throw new Exception("Recipient or subject can't be null or empty");
 
-                MailMessage message = new MailMessage();
+                using MailMessage message = new MailMessage();
                 message.From = new MailAddress(from);
                 foreach (string _to in to)
                     message.To.Add(new MailAddress(_to));
                 message.Subject = subject;
                 message.Body = body;
                 message.IsBodyHtml = isHtml;
-                // The attachment keeps the file open and is never disposed here, so the file can
-                // stay locked after sending.
+                // Disposing the message at the end of the try also closes the attachment's file.
                 Attachment at = new Attachment(filename);
                 message.Attachments.Add(at);
                 Send(message);
@@ -143,7 +142,7 @@ namespace Library.Email
             {
                 // Every error in this overload, including bad addresses or a missing file, is
                 // logged and swallowed.
-                log?.Error("Unable to send email. send public main", ex);
+                log?.Error(ex, "Unable to send email. send public main");
             }
         }
         public void Send( string to, string from, string subject,string filename, string body = "", bool isHtml = true)
@@ -153,7 +152,7 @@ namespace Library.Email
                 if (string.IsNullOrEmpty(to) && string.IsNullOrEmpty(subject))
                     throw new Exception("Recipient or subject can't be null or empty");
 
-                MailMessage message = new MailMessage();
+                using MailMessage message = new MailMessage();
                 MailAddress toMailAddress = new MailAddress(to);
                 message.From = new MailAddress(from);
                 message.To.Add(toMailAddress);
@@ -166,7 +165,7 @@ namespace Library.Email
             }
             catch(Exception ex)
             {
-                log?.Error("Unable to send email. send public main", ex);
+                log?.Error(ex, "Unable to send email. send public main");
             }
         }
 

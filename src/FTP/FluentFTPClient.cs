@@ -26,7 +26,7 @@ namespace Library.FTP
         /// Only stores credentials; no connection is made until Connect or ConnectSFTP is called.
         /// The port is used only by ConnectSFTP.
         /// </summary>
-        public FluentFTPClient(Serilog.Core.Logger _log,string uri, string username, string password, string type = "FTP", int port = 21)
+        public FluentFTPClient(Serilog.Core.Logger _log,string uri, string username, string password, string type = "FTP", int port = 22)
         {
             log = _log;
             string logfolder = "D:\\eAdaptorOutboundService\\Logs\\FTP".isDirectoryExist();
@@ -83,6 +83,7 @@ namespace Library.FTP
             try
             {
                 log.Information("Attempt Ftp Connection");
+                client?.Dispose();
                 client = new FluentFTP.FtpClient(FtpCredential.Uri, FtpCredential.Userame, FtpCredential.password);
                 log.Information("Attempt Ftp Connection 2");
                 // Allows up to 60 seconds for the connection to open.
@@ -112,6 +113,7 @@ namespace Library.FTP
                 // the given port, 21 by default.
                 port = EncryptionMode == FluentFTP.FtpEncryptionMode.Implicit ? 990 : port;
                 log.Information("Attempt Ftp Connection");
+                client?.Dispose();
                 client = new FluentFTP.FtpClient(FtpCredential.Uri, FtpCredential.Userame, FtpCredential.password, port);
                 log.Information("Attempt Ftp Connection 2");
                 client.Config.EncryptionMode = EncryptionMode;
@@ -134,6 +136,7 @@ namespace Library.FTP
                 log.Information($"Port: {FtpCredential.port}");
                 log.Information("Username: " + FtpCredential.Userame);
 
+                Sclient?.Dispose();
                 Sclient = new SftpClient(FtpCredential.Uri, FtpCredential.port, FtpCredential.Userame, FtpCredential.password);
                 // A 1024-byte buffer keeps each SFTP packet small, at the cost of slower transfers
                 // of large files.
@@ -177,7 +180,7 @@ namespace Library.FTP
             try
             {
                 log.Information("Uploading " + ftpfilename + " to " + ftpfolder + "/" + ftpfilename + ".");
-                using (Stream fileStream = new FileStream(filename, FileMode.Open))
+                using (Stream fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))
                 {
                     // The callback logs the uploaded byte count each time SSH.NET reports
                     // progress.

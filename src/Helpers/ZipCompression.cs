@@ -125,8 +125,8 @@ namespace Library.Helpers
                         if (!Path.GetFullPath(fullPath).StartsWith(rootPath, StringComparison.OrdinalIgnoreCase))
                             continue;
 
-                        // Files go straight to FileMode.Create, which overwrites existing files
-                        // and needs their parent folder made by an earlier directory entry.
+                        // Files go to FileMode.Create, which overwrites existing files, after their
+                        // parent folder is made, as an archive need not hold directory entries.
                         if (string.IsNullOrEmpty(entry.Name))
                         {
                             // Directory entry
@@ -135,6 +135,7 @@ namespace Library.Helpers
                         else
                         {
                             // File entry
+                            Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
                             using (var stream = entry.Open())
                             using (var fileStream = new FileStream(fullPath, FileMode.Create))
                             {

@@ -1,4 +1,7 @@
 using Library.Email;
+using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,6 +72,33 @@ namespace Library.Tests
             Assert.Contains("Subject: Report", eml);
             Assert.Contains("See attached", eml);
             Assert.Contains("report.txt", eml);
+            // The attachment's file is closed once the message is sent, by either overload.
+            using (File.Open(attachment, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+            SendToPickup(provider => provider.Send("a@example.com", "from@example.com", "Report", attachment, "See attached"));
+            using (File.Open(attachment, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+        sealed class Events : ILogEventSink
+        {
+            public readonly List<LogEvent> All = new List<LogEvent>();
+            public void Emit(LogEvent logEvent) => All.Add(logEvent);
+        }
+
+        [Fact]
+        public void Send_failures_are_logged_with_their_exception()
+        {
+            var events = new Events();
+            string missing = Path.Combine(Directory.CreateTempSubdirectory().FullName, "missing");
+            using (var provider = new EmailProvider("localhost", missing, new LoggerConfiguration().WriteTo.Sink(events).CreateLogger()))
+            {
+                provider.Send("to@example.com", "from@example.com", "No pickup folder");
+                provider.Send(new List<string> { "to@example.com" }, "from@example.com", "No attachment", missing, "");
+                provider.Send("to@example.com", "from@example.com", "No attachment", missing, "");
+            }
+            Assert.Equal(3, events.All.Count);
+            Assert.IsType<SmtpException>(events.All[0].Exception);
+            Assert.IsType<FileNotFoundException>(events.All[1].Exception);
+            Assert.IsType<FileNotFoundException>(events.All[2].Exception);
         }
 
         [Fact]

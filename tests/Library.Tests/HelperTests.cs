@@ -127,6 +127,9 @@ namespace Library.Tests
 
             var back = dictionary.ConvertToModel<tblMessagePurposeConfiguration>(true);
             Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(purpose), Newtonsoft.Json.JsonConvert.SerializeObject(back));
+
+            var tags = new { Tags = new List<string> { "a", "b" } }.ConvertToDictionary(false);
+            Assert.Equal(new object[] { "a", "b" }, (System.Collections.IEnumerable)tags["Tags"]);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using Library.Helpers;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Security.Cryptography;
 using Xunit;
@@ -34,6 +35,19 @@ namespace Library.Tests
             Assert.Equal(new[] { "empty", "sub", "sub/inner", "sub/inner/data.bin", "top.txt" }, Tree(target));
             Assert.All(Tree(source).Where(p => File.Exists(Path.Combine(source, p))),
                 p => Assert.Equal(File.ReadAllBytes(Path.Combine(source, p)), File.ReadAllBytes(Path.Combine(target, p))));
+        }
+
+        [Fact]
+        public void DecompressZipFile_makes_the_folders_of_entries_that_have_no_folder_entry()
+        {
+            string zip = Path.Combine(Directory.CreateTempSubdirectory().FullName, "flat.zip"), target = Directory.CreateTempSubdirectory().FullName;
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("sub/inner/a.txt").Open()))
+                writer.Write("nested");
+
+            ZipCompression.DecompressZipFile(zip, target);
+
+            Assert.Equal("nested", File.ReadAllText(Path.Combine(target, "sub", "inner", "a.txt")));
         }
     }
 }
