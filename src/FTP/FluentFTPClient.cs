@@ -35,7 +35,7 @@ namespace Library.FTP
             FtpCredential = new FtpCredentials
             {
                 Uri = uri,
-                Userame = username,
+                Username = username,
                 password = password,
                 port = port
             };
@@ -84,7 +84,7 @@ namespace Library.FTP
             {
                 log.Information("Attempt Ftp Connection");
                 client?.Dispose();
-                client = new FluentFTP.FtpClient(FtpCredential.Uri, FtpCredential.Userame, FtpCredential.password);
+                client = new FluentFTP.FtpClient(FtpCredential.Uri, FtpCredential.Username, FtpCredential.password);
                 log.Information("Attempt Ftp Connection 2");
                 // Allows up to 60 seconds for the connection to open.
                 client.Config.ConnectTimeout = 60000;
@@ -114,7 +114,7 @@ namespace Library.FTP
                 port = EncryptionMode == FluentFTP.FtpEncryptionMode.Implicit ? 990 : port;
                 log.Information("Attempt Ftp Connection");
                 client?.Dispose();
-                client = new FluentFTP.FtpClient(FtpCredential.Uri, FtpCredential.Userame, FtpCredential.password, port);
+                client = new FluentFTP.FtpClient(FtpCredential.Uri, FtpCredential.Username, FtpCredential.password, port);
                 log.Information("Attempt Ftp Connection 2");
                 client.Config.EncryptionMode = EncryptionMode;
                 client.Connect();
@@ -134,10 +134,10 @@ namespace Library.FTP
                 log.Information("Attempt SFtp Connection");
                 log.Information("SFTP Host: " + FtpCredential.Uri);
                 log.Information($"Port: {FtpCredential.port}");
-                log.Information("Username: " + FtpCredential.Userame);
+                log.Information("Username: " + FtpCredential.Username);
 
                 Sclient?.Dispose();
-                Sclient = new SftpClient(FtpCredential.Uri, FtpCredential.port, FtpCredential.Userame, FtpCredential.password);
+                Sclient = new SftpClient(FtpCredential.Uri, FtpCredential.port, FtpCredential.Username, FtpCredential.password);
                 // A 1024-byte buffer keeps each SFTP packet small, at the cost of slower transfers
                 // of large files.
                 Sclient.BufferSize = 1024; // bypass Payload error large files
@@ -444,7 +444,7 @@ namespace Library.FTP
         public sealed class FtpCredentials
         {
             public string Uri { get; internal set; }
-            public string Userame { get; internal set; }
+            public string Username { get; internal set; }
             public string password { get; internal set; }
             public int port { get; internal set; }
         }
