@@ -73,7 +73,6 @@ namespace Library.Email
             if (message.To == null || !message.To.Any())
                 throw new Exception("Recipients are not specified");
 
-            string toEmailAddresses = string.Join(",", message.To.Select(x => x.Address).ToArray());
             try
             {
                 smtpClient.Send(message);

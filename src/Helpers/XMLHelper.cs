@@ -56,7 +56,7 @@ namespace Library.Helpers
         private bool isUniversalInterchangeFormat()
         {
             // Any document whose root has a Body element counts as this format.
-            return _xml.XMLGetNode("/UniversalInterchange/Body") != null ? true : false;
+            return _xml.XMLGetNode("/UniversalInterchange/Body") != null;
         }
     }
 }

@@ -104,7 +104,7 @@ namespace Library.Helpers
                 // The trailing slash marks the entry as a directory, which lets empty folders
                 // survive and is what DecompressZipFile detects by an empty Name.
                 var subDirName = Path.Combine(archiveDir, Path.GetFileName(subDir) + "/");
-                var subDirEntry = archive.CreateEntry(subDirName);
+                archive.CreateEntry(subDirName);
                 AddFilesToArchive(archive, subDir, subDirName);
             }
         }
