@@ -40,7 +40,7 @@ namespace Library.FTP
                 port = port
             };
         }
-        private FluentFTPClient()
+        ~FluentFTPClient()
         {
             Dispose(false);
         }
